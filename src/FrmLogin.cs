@@ -4,7 +4,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using selsaro.VariousTech.securityAndCreditIdentity;
-using selsaro.VariousTech.securityAndCreditIdentity.ExceptionHanding;
 using System.Threading;
 using selsaro.SiteStore.logon.component.AuthenticationLib;
 using System.Text;
@@ -503,7 +502,7 @@ namespace SelsaRo.U8.Framework.Login.UI
             this.dTPDate.CalendarTitleBackColor = System.Drawing.Color.FromArgb(((int)(((byte)(177)))), ((int)(((byte)(177)))), ((int)(((byte)(177)))));
             this.dTPDate.CalendarTitleForeColor = System.Drawing.SystemColors.InfoText;
             this.dTPDate.CalendarTrailingForeColor = System.Drawing.SystemColors.GrayText;
-            this.dTPDate.CustomFormat = "yyyy-mm-dd";
+            this.dTPDate.CustomFormat = "yyyy-MM-dd";
             resources.ApplyResources(this.dTPDate, "dTPDate");
             this.dTPDate.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
             this.dTPDate.Name = "dTPDate";

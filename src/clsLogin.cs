@@ -16,7 +16,6 @@ using UFIDA.U8.Framework.Login.UIForm;
 using UFIDA.U8.Framework.Lib.Context;
 using UFIDA.U8.Framework.Login.BO.ConnectionHealth;
 using SelsaRo.U8.Framework.InvokeService.AssemblyUtil;
-using UFIDA.U8.Framework.Login.BO.Connecting;
 namespace SelsaRo.U8.Framework.Login.UI
 {
     [Guid("f11ba142-3738-4632-9364-e873ba72daa9")]
@@ -461,7 +460,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                 }
                 tmpInfo.Password = m_UserPWD;
                 LogService.WriteInfo("begin  new UFLoginForm");
-                LoginPage openLoginForm = new LoginPage(tmpInfo);
+                FrmLogin openLoginForm = new FrmLogin(tmpInfo);
                 LogService.WriteInfo("end  new UFLoginForm ");
 
                 openLoginForm.AfterAppServerDone += OnAfterAppServerDone;
