@@ -69,7 +69,7 @@ namespace SelsaRo.U8.Framework.Login.BO
             if (m_Data == null)
             {
                 XmlDocument doc = new XmlDocument();
-                doc.Load(Path.Combine(Path.GetDirectoryName(typeof(CreditIdentity).Assembly.Location), "LoginServer.xml"));
+                doc.Load(Path.Combine(new U8SystemInfo().CurrentInsPath(), "LoginServer.xml"));
                 m_Data = doc;
             }
             if (m_AppServer == null || (string.Compare(m_AppServer, Environment.MachineName, true) != 0 && Find("AppServer", "Name", m_AppServer) == null))

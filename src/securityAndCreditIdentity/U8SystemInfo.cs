@@ -59,9 +59,12 @@ namespace selsaro.VariousTech.securityAndCreditIdentity
             return bool.Parse(Setting("InstalledServer"));
         }
 
+        /// <summary>
+        /// The folder the library was installed in (not that of a shadow copy).
+        /// </summary>
         public string CurrentInsPath()
         {
-            return Path.GetDirectoryName(typeof(U8SystemInfo).Assembly.Location);
+            return Path.GetDirectoryName(new Uri(typeof(U8SystemInfo).Assembly.CodeBase).LocalPath);
         }
 
         /// <summary>
