@@ -28,6 +28,14 @@ namespace selsaro.VariousTech.securityAndCreditIdentity
         public string LogicalName { get; set; }
 
         public UserInfoHead UserInfoEx { get; set; }
+
+        /// <summary>
+        /// The name the combo shows, also while it is being bound.
+        /// </summary>
+        public override string ToString()
+        {
+            return LogicalName;
+        }
     }
 
     /// <summary>

@@ -20,6 +20,17 @@ namespace Authentication.Tests
             return login;
         }
 
+        /// <summary>
+        /// Makes the login server stand-in read its data file again and forget its sessions,
+        /// after a test that changed a password.
+        /// </summary>
+        internal static void ResetServer()
+        {
+            System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(SelsaRo.U8.Framework.Login.BO.CreditIdentity).GetField("m_Data", flags).SetValue(null, null);
+            ((System.Collections.IDictionary)typeof(SelsaRo.U8.Framework.Login.BO.CreditIdentity).GetField("m_Sessions", flags).GetValue(null)).Clear();
+        }
+
         private static void AssertFails(clsLogin login, bool result, string resId)
         {
             Assert.False(result);
@@ -30,6 +41,7 @@ namespace Authentication.Tests
         [Fact]
         public void Login_SignsInSilently()
         {
+            Cryptography.m_DataSource = null;
             clsLogin login = SignIn("demo", "demo", "001", "WS-1");
             try
             {
