@@ -36,6 +36,10 @@ namespace SelsaRo.U8.Framework.Login.BO
             public byte[] Key;
             public byte[] IV;
             /// <summary>
+            /// What a certificate user's device signs for this session.
+            /// </summary>
+            public string Challenge = Guid.NewGuid().ToString();
+            /// <summary>
             /// The sub-system tasks: TaskID to sub-system id.
             /// </summary>
             public Dictionary<string, string> Tasks = new Dictionary<string, string>();
@@ -362,6 +366,16 @@ namespace SelsaRo.U8.Framework.Login.BO
                         // Para2 answers whether a task of the workstation was kicked out.
                         paras.Para2 = data.uuid != null && m_Sessions.TryGetValue(data.uuid, out session) && session.KickedOut;
                         break;
+                    case "validatesigneddata":
+                        // Accepts only the signature of the challenge by the session user's certificate.
+                        session = SessionOf(data.uuid, languageId);
+                        string certificate = session.User.GetAttribute("Certificate");
+                        if (certificate.Length == 0 || string.Compare(session.User.GetAttribute("Id"), paras.Para1, true) != 0
+                            || ((UFIDA.U8.Framework.LoginPlugInterface.SignedDataContext)paras.Para3).SignData != selsaro.VariousTech.security.CommonLib.CertDeviceClient.Sign(certificate, session.User.GetAttribute("Id"), session.Challenge))
+                        {
+                            throw Error("U8.AA.LoginBO.CASignInvalid", languageId);
+                        }
+                        break;
                     case "getkeymanagestate":
                         paras.Para2 = data.uuid != null && m_Sessions.ContainsKey(data.uuid);
                         break;
@@ -521,7 +535,7 @@ namespace SelsaRo.U8.Framework.Login.BO
                 { "barcode", string.Empty },
                 { "customer", server.GetAttribute("Customer") },
                 { "authenmode", user.GetAttribute("AuthenMode").Length == 0 ? "0" : user.GetAttribute("AuthenMode") },
-                { "authenextrainfo", string.Empty },
+                { "authenextrainfo", session.Challenge },
                 { "industrytype", source.GetAttribute("IndustryType") },
                 { "issendim", "False" },
                 { "ibeginyear", source.GetAttribute("BeginYear") },

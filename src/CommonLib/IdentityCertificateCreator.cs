@@ -8,9 +8,12 @@ namespace selsaro.VariousTech.security.CommonLib
     /// </summary>
     public class IdentityCertificateCreator
     {
+        /// <summary>
+        /// The certificate device's client for CAAuthen; cache is not used by it.
+        /// </summary>
         public object CreateInstance(AuthenticationMode mode, bool cache)
         {
-            throw new NotImplementedException();
+            return new CertDeviceClient();
         }
     }
 }
