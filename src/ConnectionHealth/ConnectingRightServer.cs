@@ -50,14 +50,6 @@ namespace UFIDA.U8.Framework.Login.BO.ConnectionHealth
             }
         }
 
-        internal static bool Running
-        {
-            get
-            {
-                return m_Timer != null && m_Timer.Enabled;
-            }
-        }
-
         internal static void OnTick(object sender, EventArgs e)
         {
             CommonParameters oParam = new CommonParameters();

@@ -170,6 +170,7 @@ namespace Authentication.Tests
             Assert.False(other.GetAppServerState(otherUuid));
             Assert.True(login.GetAppServerState(login.GetLoginInfo().uuid));
             login.ShutDown();
+            other.ShutDown();
         }
 
         [Fact]

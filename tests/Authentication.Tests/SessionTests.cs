@@ -115,6 +115,7 @@ namespace Authentication.Tests
             }
             finally
             {
+                first.ShutDown();
                 second.ShutDown();
             }
         }
@@ -291,6 +292,7 @@ namespace Authentication.Tests
 
             Assert.False(login.GetAppServerState(uuid));
             Assert.Null(new clsLogin().GetLoginInfo(login.userToken));
+            login.ShutDown();
         }
 
         [Fact]
