@@ -506,6 +506,7 @@ namespace SelsaRo.U8.Framework.Login.UI
             resources.ApplyResources(this.dTPDate, "dTPDate");
             this.dTPDate.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
             this.dTPDate.Name = "dTPDate";
+            this.dTPDate.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.dTPDate_KeyPress);
             this.helpP.SetShowHelp(this.dTPDate, ((bool)(resources.GetObject("dTPDate.ShowHelp"))));
             // 
             // img
