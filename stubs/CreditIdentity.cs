@@ -32,7 +32,6 @@ namespace SelsaRo.U8.Framework.Login.BO
             public string OperDate;
             public string LanguageID;
             public string WorkStationSerial;
-            public string ProcessInfo;
             public byte[] Key;
             public byte[] IV;
             /// <summary>
@@ -480,7 +479,6 @@ namespace SelsaRo.U8.Framework.Login.BO
             session.OperDate = data.operDate;
             session.LanguageID = languageId;
             session.WorkStationSerial = data.WorkStationSerial;
-            session.ProcessInfo = paras.Para1;
             using (RijndaelManaged rijndael = new RijndaelManaged())
             {
                 session.Key = rijndael.Key;
