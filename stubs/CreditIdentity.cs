@@ -129,16 +129,16 @@ namespace SelsaRo.U8.Framework.Login.BO
         }
 
         /// <summary>
-        /// The user whose password, encrypted with the uuid's key, is right; else the error of a
-        /// wrong user or password.
+        /// The user whose password, encrypted with the client's cipher, is right; else the error
+        /// of a wrong user or password.
         /// </summary>
-        private static XmlElement CheckUser(string userId, string uuid, string encryptedPassword, string languageId)
+        private static XmlElement CheckUser(string userId, SymmetricCryptography cipher, string encryptedPassword, string languageId)
         {
             XmlElement user = Find("User", "Id", userId);
             string password = null;
             try
             {
-                password = ClientCipher(uuid).DecryptString(encryptedPassword);
+                password = cipher.DecryptString(encryptedPassword);
             }
             catch (Exception)
             {
@@ -287,7 +287,7 @@ namespace SelsaRo.U8.Framework.Login.BO
                         Authenticate(data, paras);
                         break;
                     case "GetDataSource":
-                        paras.Para3 = DataSources(paras.Para2, CheckUser(data.UserId, data.uuid, data.Password, languageId));
+                        paras.Para3 = DataSources(paras.Para2, CheckUser(data.UserId, ClientCipher(data.uuid), data.Password, languageId));
                         break;
                     case "GetSecurityPolicy":
                         paras.Para3 = Policy();
@@ -428,16 +428,16 @@ namespace SelsaRo.U8.Framework.Login.BO
             catch (Exception)
             {
             }
-            XmlElement user = CheckUser(userId, data.uuid, data.Password, languageId);
+            XmlElement user = CheckUser(userId, cipher, data.Password, languageId);
             bool admin = U8SystemInfo.IsAdmin_AA(user.GetAttribute("Id"));
 
             // A data source is "data server@account"; '#' stands for the default data server.
             // The system administrator may name a data server alone.
             string[] parts = data.DataSource == null ? new string[] { string.Empty } : data.DataSource.Split('@');
-            string dataServer = parts[0] == "#" ? Data().GetAttribute("DefaultDataServer") : parts[0];
+            XmlElement dataServer = Find("DataServer", "Name", parts[0] == "#" ? m_Data.DocumentElement.GetAttribute("DefaultDataServer") : parts[0]);
             XmlElement account = parts.Length == 2 ? Find("Account", "Id", parts[1]) : null;
-            if (Find("DataServer", "Name", dataServer) == null || parts.Length > 2
-                || (!admin && (account == null || string.Compare(account.GetAttribute("DataServer"), dataServer, true) != 0)))
+            if (dataServer == null || parts.Length > 2
+                || (!admin && (account == null || string.Compare(account.GetAttribute("DataServer"), dataServer.GetAttribute("Name"), true) != 0)))
             {
                 throw Error("U8.AA.LoginBO.ErrorDataSource", languageId);
             }
@@ -473,7 +473,7 @@ namespace SelsaRo.U8.Framework.Login.BO
             session.uuid = data.uuid;
             session.User = user;
             session.Account = account;
-            session.DataServer = Find("DataServer", "Name", dataServer).GetAttribute("Name");
+            session.DataServer = dataServer.GetAttribute("Name");
             session.DataSource = account == null ? session.DataServer : session.DataServer + "@" + account.GetAttribute("Id");
             session.SubId = data.cSubID;
             session.OperDate = data.operDate;
@@ -488,7 +488,7 @@ namespace SelsaRo.U8.Framework.Login.BO
 
             paras.Para1 = "<selsaro><SignedToken id=\"" + session.uuid + "\" /></selsaro>";
             paras.Para2 = false;
-            logined.IsCompanyVer = bool.Parse(Data().GetAttribute("IsCompanyVer"));
+            logined.IsCompanyVer = bool.Parse(m_Data.DocumentElement.GetAttribute("IsCompanyVer"));
             logined.UserInfo = Entry(session);
             paras.Para3 = logined;
         }
