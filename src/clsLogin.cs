@@ -520,6 +520,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                         m_ResArg = string.Empty;
                         Cryptography.LoginInfo.AppServer = tmpInfo.AppServer;
                         CommonFunction.ClearCreditIdentity();
+                        openLoginForm.Dispose();
                         return tag;
                     }
                 }
