@@ -1032,7 +1032,14 @@ namespace SelsaRo.U8.Framework.Login.UI
 		{
 			if( this.cboDomains.Items.Count <= 0) 
 			{
-				this.InitAppserver();
+				try
+				{
+					this.InitAppserver();
+				}
+				catch (ApplicationException)
+				{
+					// InitAppserver has shown the failure; the next drop-down tries again.
+				}
 			}
 		}
 
@@ -1324,7 +1331,9 @@ namespace SelsaRo.U8.Framework.Login.UI
 
 		private void OnRefreshDataSourceComplete(object sender, EventArgs e)
 		{
-			this.cboDataSource.Enabled = true;
+			// A fetch started after this one ended re-enables the combo when it ends.
+			if (!refreshDataSourceing)
+				this.cboDataSource.Enabled = true;
 		}
 		/// <summary>
 		/// Abort raises ThreadAbortException in the worker. The worker catches it and returns

@@ -125,7 +125,7 @@ namespace SelsaRo.U8.Framework.Login.UI
         /// </summary>
         public void ShutDown()
         {
-            if (m_reLoginInfo != null && m_reLoginInfo.UserId != null && m_reLoginInfo.UserId == m_curLoginInfo.UserId)
+            if (m_reLoginInfo != null && m_reLoginInfo.UserId != null && m_curLoginInfo != null && m_reLoginInfo.UserId == m_curLoginInfo.UserId)
             {
                 //重登陆
                 InternalShutDown(true);
@@ -542,7 +542,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                         m_dataSource = tmp[0] + "@" + m_dataSource;
                     }
                 }
-                if (operDate.Length == 0)
+                if (operDate == null || operDate.Length == 0)
                 {
                     operDate = System.DateTime.Now.ToString("yyyy-MM-dd");
                 }

@@ -200,6 +200,7 @@ namespace SelsaRo.U8.Framework.Login.UI
         public void Dispose()
         {
             StopTimer();
+            base.Dispose();
         }
 
     }

@@ -26,7 +26,6 @@ namespace Authentication.Tests
         {
             FrmExitProcess form = UiScript.Open<FrmExitProcess>();
             Assert.NotNull(form);
-            form.Dispose();
             Control panel = form.Controls["panel1"];
             string[] shown = new string[3];
             if (panel.Controls["lblDes"].Visible)
@@ -34,7 +33,7 @@ namespace Authentication.Tests
             if (panel.Controls["lblDesEx"].Visible)
                 shown[1] = panel.Controls["lblDesEx"].Text;
             shown[2] = panel.Controls["lblSecond"].Text;
-            form.Close();
+            form.Dispose();
             return shown;
         }
 

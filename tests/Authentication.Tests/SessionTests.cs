@@ -56,6 +56,11 @@ namespace Authentication.Tests
                 Assert.Equal(3, info.iMonth);
                 Assert.Equal("en-US", info.LanguageID);
                 Assert.Equal("demo", info.Auditor.AuditorId);
+                login.ShutDown();
+
+                // No working date means today.
+                Assert.True(login.login("GL", "demo", "demo", "localhost", null, "001", "WS-1"), login.ErrDescript);
+                Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), login.GetLoginInfo().operDate);
             }
             finally
             {
@@ -321,6 +326,12 @@ namespace Authentication.Tests
 
                 Assert.Equal(token, Cryptography.m_userToken);
                 Assert.Equal("secret", Cryptography.DecryptString(cipherText));
+
+                // Another instance that restores the login, then signs out.
+                suspended.reLoginInfo = first.GetLoginInfo();
+                clsLogin restored = new clsLogin();
+                restored.SetProcessVariate(suspended);
+                restored.ShutDown();
             }
             finally
             {
