@@ -1207,7 +1207,8 @@ namespace SelsaRo.U8.Framework.Login.UI
 		/// <summary>
 		/// Runs on the worker thread started by BeginRefreshDataSource. The finally block runs on
 		/// every path, including the catches that return. So unless the dialog was cancelled, the
-		/// combo is always refilled (with null after an error, which clears it) and re-enabled.
+		/// combo is always refilled (with null after an error, which clears it) and re-enabled,
+		/// unless a newer fetch is running by then; that one re-enables it when it ends.
 		/// </summary>
 		private void ThreadProcedureRefreshDS()
 		{
