@@ -823,7 +823,6 @@ namespace SelsaRo.U8.Framework.Login.UI
                 this.cboDataSource.DataSource = null;
                 m_dataSource = "";
             }
-            string errMsg = string.Empty;
             
             this.OnAfterAppServerDone();
         }
@@ -942,7 +941,6 @@ namespace SelsaRo.U8.Framework.Login.UI
 		//初始化所支持的语言种类
         private void InitCultures()
         {
-            alCulture = new System.Collections.Generic.List<string>();
             this.cboCultures.Items.Clear();
             alCulture = U8CultureInfoX.GetInstalledUICulture();
 
@@ -985,7 +983,7 @@ namespace SelsaRo.U8.Framework.Login.UI
         /// </summary>
         private void cboCultures_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            this.m_Culture = this.alCulture [this.cboCultures.SelectedIndex].ToString ();
+            this.m_Culture = this.alCulture [this.cboCultures.SelectedIndex];
             CommonAPI.u8ResService = null;
             if (System.Threading.Thread.CurrentThread.CurrentUICulture.Name == this.m_Culture)
                 return;
@@ -1212,7 +1210,6 @@ namespace SelsaRo.U8.Framework.Login.UI
 		/// </summary>
 		private void ThreadProcedureRefreshDS()
 		{
-			string errMsg = String.Empty;
 			List<object> alDataSource = null;
             try
             {
@@ -1265,7 +1262,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 					// BeginInvoke marshals to the UI thread. The fill is posted before the
 					// completion callback, so the list is in place before the combo is re-enabled.
 					// The busy flag is cleared here rather than on the UI thread.
-					System.IAsyncResult result = this.BeginInvoke(this.RefreshDataSourceDone, new object[]{alDataSource});
+					this.BeginInvoke(this.RefreshDataSourceDone, new object[]{alDataSource});
 					refreshDataSourceing = false;
 					this.BeginInvoke(this.RefreshDataSourceComplete, new object[]{this, System.EventArgs.Empty});
 				}

@@ -288,7 +288,6 @@ namespace SelsaRo.U8.Framework.Login.UI
                 m_ResArg = string.Empty;
                 return null;
             }
-            string tmpDataSource = string.Empty;
             string tmpTaskID = string.Empty;
             CommonParameters Parameters;
             try
@@ -657,7 +656,6 @@ namespace SelsaRo.U8.Framework.Login.UI
                 m_userToken = InserEletToXML(m_userToken, "AppServerName", "Name", Cryptography.LoginInfo.AppServer);
                 Cryptography.LoginInfo.ProtocolPort = m_curLoginInfo.ProtocolPort;
                 m_SubInfosCollection = new Dictionary<string, SubSystemDataHead>();
-                SubSystemDataHead subInfo = new SubSystemDataHead();
                 PeriodConnecting = new ConnectingLoginBO(m_curLoginInfo);
                 PeriodConnecting.StartTimer();
                 rightConnecting = new ConnectingRightServer(m_curLoginInfo);
@@ -756,7 +754,6 @@ namespace SelsaRo.U8.Framework.Login.UI
             {
                 if (Cryptography.LoginInfo.UserId == null || Cryptography.LoginInfo.UserId.Length == 0)
                 {
-                    SelsaRo.U8.Framework.Login.BO.CreditIdentity creditIdentity = new SelsaRo.U8.Framework.Login.BO.CreditIdentity();
                     Cryptography.LoginInfo = InternalGetConfigFromMem(Cryptography.m_userToken);
                     if (Cryptography.LoginInfo.UserId == null || Cryptography.LoginInfo.UserId.Length == 0)
                     {
@@ -793,8 +790,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                 return null;
             }
 
-            SubSystemDataHead subInfo = m_SubInfosCollection[SubId];
-            return subInfo;
+            return m_SubInfosCollection[SubId];
         }
         /// <summary>
         /// 获取登录信息。
@@ -1056,14 +1052,12 @@ namespace SelsaRo.U8.Framework.Login.UI
         private string GetAppServerName()
         {
             U8SystemInfo u8system = new U8SystemInfo();
-            string AppServerName = u8system.GetAppServerName();
-            return AppServerName;
+            return u8system.GetAppServerName();
         }
 
         private string GetWorkStationName()
         {
-            string str = Environment.MachineName;
-            return str;
+            return Environment.MachineName;
         }
 
         public string GetDataSource(string AppServerName)
@@ -1178,7 +1172,7 @@ namespace SelsaRo.U8.Framework.Login.UI
             xtw.WriteStartElement("data");
             if (dsList != null)
             {
-                IEnumerator iter = (IEnumerator)dsList.GetEnumerator() ;
+                IEnumerator iter = dsList.GetEnumerator();
                 while (iter.MoveNext())
                 {
                     xtw.WriteStartElement("DataSource");
@@ -1301,7 +1295,6 @@ namespace SelsaRo.U8.Framework.Login.UI
         /// <returns>包含上次用户应用连接信息的字符串。</returns>
         public string getAppConnstring(string UserToken, string SubID)
         {
-            string assemblyName = string.Empty;
             throw new Exception("The getAppConnstring method is obsolete.Please Stop to use it. ");
         }
 
@@ -1373,8 +1366,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                 CommonParameters oParam = new CommonParameters();
                 oParam.Para1 = UserToken;
                 CommonFunction.CallCreditIdentity().BFDispatch("getfileserverinfo", null, ref oParam);
-                byte[] FileInfo = null;
-                FileInfo = new CryptographyInstance(UserToken).DecryptString((byte[])oParam.Para3);
+                byte[] FileInfo = new CryptographyInstance(UserToken).DecryptString((byte[])oParam.Para3);
                 FileServerInfo = System.Text.Encoding.UTF8.GetString(FileInfo, 0, FileInfo.Length);
 
             }

@@ -51,10 +51,6 @@ namespace SelsaRo.U8.Framework.Login.BO
 
         private string m_AppServer;
 
-        public CreditIdentity()
-        {
-        }
-
         /// <summary>
         /// The server as reached on the app server of that name.
         /// </summary>
