@@ -634,7 +634,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 
                 if (ShowLoginForm)
                 {
-                    if (m_curLoginInfo.AuthenMode == 2)
+                    if (m_curLoginInfo.AuthenMode == (int)AuthenticationMode.CAAuthen)
                     {
                         FrmCAPin ca = new FrmCAPin(m_curLoginInfo);
                         if (ca.ShowDialog() != DialogResult.OK)
@@ -1665,7 +1665,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 
         internal void InternalValidateSignedData(UserData userInfo, string pin)
         {
-            if (userInfo.AuthenMode == 2)
+            if (userInfo.AuthenMode == (int)AuthenticationMode.CAAuthen)
             {
                 selsaro.VariousTech.security.CommonLib.IdentityCertificateCreator icc = new selsaro.VariousTech.security.CommonLib.IdentityCertificateCreator();
                 UFIDA.U8.Framework.LoginPlugInterface.ICertCAIdentityClient certClient = (UFIDA.U8.Framework.LoginPlugInterface.ICertCAIdentityClient)icc.CreateInstance(selsaro.VariousTech.securityAndCreditIdentity.AuthenticationMode.CAAuthen, false);
@@ -1710,7 +1710,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 
         public void ValidateSignedData(UserData userInfo, UFIDA.U8.Framework.LoginPlugInterface.SignedDataContext signedData)
         {
-            if (userInfo.AuthenMode == 2)
+            if (userInfo.AuthenMode == (int)AuthenticationMode.CAAuthen)
             {
                 UserData tmpUd = new UserData();
                 if (signedData.SignData == null || signedData.SignData.Length == 0)
