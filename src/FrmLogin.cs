@@ -769,13 +769,13 @@ namespace SelsaRo.U8.Framework.Login.UI
             }
 
             // Para2 receives the negation of IsAdmin_AA for this user id.
-            bool isAdmin = !U8SystemInfo.IsAdmin_AA(UserId.Trim());
+            bool isNotAdmin = !U8SystemInfo.IsAdmin_AA(UserId.Trim());
 
            try
             {
                 CommonParameters paras = new CommonParameters();
                 CryptographEventArgs args = new CryptographEventArgs();
-                paras.Para2 = isAdmin;
+                paras.Para2 = isNotAdmin;
                 UserData userData = new UserData();
                 userData.UserId = UserId;
                 args.SrcValue = txtPWD.Text;
@@ -935,7 +935,7 @@ namespace SelsaRo.U8.Framework.Login.UI
         private selsaro.VariousTech.securityAndCreditIdentity.CryptographEventArgs m_RefreshDScryArgs;
         private SelsaRo.U8.Framework.LoginContext.UserData m_RefreshDSUserInfo;
         private Thread refreshDataSourceThread;
-        private bool refreshDataSourceing = false;
+        private bool refreshingDataSource = false;
 
         private EventHandler RefreshDataSourceComplete;
 		//初始化所支持的语言种类
@@ -1263,7 +1263,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 					// completion callback, so the list is in place before the combo is re-enabled.
 					// The busy flag is cleared here rather than on the UI thread.
 					this.BeginInvoke(this.RefreshDataSourceDone, new object[]{alDataSource});
-					refreshDataSourceing = false;
+					refreshingDataSource = false;
 					this.BeginInvoke(this.RefreshDataSourceComplete, new object[]{this, System.EventArgs.Empty});
 				}
 			}
@@ -1276,7 +1276,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 		/// </summary>
 		private void BeginRefreshDataSource(CryptographEventArgs args, UserData userInfo, CommonParameters paras)
 		{
-			if(refreshDataSourceing)
+			if(refreshingDataSource)
 			{
 				return;
 			}
@@ -1285,7 +1285,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 			this.m_RefreshDScryArgs = args;
 			this.m_RefreshDSUserInfo = userInfo;
 			this.refreshDataSourceThread = new System.Threading.Thread (new ThreadStart(ThreadProcedureRefreshDS));
-			refreshDataSourceing = true;
+			refreshingDataSource = true;
 			this.refreshDataSourceThread.Start();
 		}
 
@@ -1330,7 +1330,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 		private void OnRefreshDataSourceComplete(object sender, EventArgs e)
 		{
 			// A fetch started after this one ended re-enables the combo when it ends.
-			if (!refreshDataSourceing)
+			if (!refreshingDataSource)
 				this.cboDataSource.Enabled = true;
 		}
 		/// <summary>
@@ -1339,7 +1339,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 		/// </summary>
 		private void StopRefreshDataSource()
 		{
-			if(!refreshDataSourceing)
+			if(!refreshingDataSource)
 			{
 				return ;
 			}
@@ -1350,7 +1350,7 @@ namespace SelsaRo.U8.Framework.Login.UI
 			}
 
 			this.refreshDataSourceThread = null;
-			refreshDataSourceing = false;
+			refreshingDataSource = false;
 		}
 		/// <summary>
 		/// The waiting bar runs exactly while the data-source combo is disabled.

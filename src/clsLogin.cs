@@ -116,7 +116,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                 m_curLoginInfo.Auditor = m_Auditor;
                 
                 string strXml = CustomXmlSerializer.Serialize("AuditorContext", m_Auditor);
-                m_userToken = InserEletToXML(m_userToken, "Auditor", "Name", symm!=null? symm.EncryptString(strXml):strXml);
+                m_userToken = InsertElementToXML(m_userToken, "Auditor", "Name", symm!=null? symm.EncryptString(strXml):strXml);
             }
         }
 
@@ -653,7 +653,7 @@ namespace SelsaRo.U8.Framework.Login.UI
                 UFIDA.U8.Framework.Lib.Context.UFPlatformContext.CurrentUserData =
                     CommonFunction.ConvertToMemUserData(m_curLoginInfo);
 
-                m_userToken = InserEletToXML(m_userToken, "AppServerName", "Name", Cryptography.LoginInfo.AppServer);
+                m_userToken = InsertElementToXML(m_userToken, "AppServerName", "Name", Cryptography.LoginInfo.AppServer);
                 Cryptography.LoginInfo.ProtocolPort = m_curLoginInfo.ProtocolPort;
                 m_SubInfosCollection = new Dictionary<string, SubSystemDataHead>();
                 PeriodConnecting = new ConnectingLoginBO(m_curLoginInfo);
@@ -1242,7 +1242,7 @@ namespace SelsaRo.U8.Framework.Login.UI
         }
         #endregion
 
-        private string InserEletToXML(string xml, string EleName, string AttrName, string AttrValue)
+        private string InsertElementToXML(string xml, string EleName, string AttrName, string AttrValue)
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(xml);
